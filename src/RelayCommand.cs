@@ -1,0 +1,30 @@
+using System;
+using System.Windows.Input;
+namespace garvafen.ViewModel {
+    public class RelayCommand<T> : ICommand {
+        private readonly Action<T> execute;
+        private readonly Predicate<T> canExecute;
+        public RelayCommand(Action<T> execute, Predicate<T> canExecute = null) {
+            if ((object)execute == null) { throw new ArgumentNullException("execute"); }
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
+        /// <summary>
+        /// Delegates to CommandManager, so WPF re-queries CanExecute on its own input events rather
+        /// than on explicit raises.
+        /// </summary>
+        public event EventHandler CanExecuteChanged {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+        public bool CanExecute(object parameter) { 
+            // A null parameter is always allowed and skips the predicate, so Execute may then run
+            // with default(T).
+            if (parameter == null) {
+                return true;
+            }
+            return (object)canExecute == null || canExecute((T)parameter); 
+        }
+        public void Execute(object parameter) { execute((T)parameter); }
+    }
+}
