@@ -28,9 +28,7 @@ namespace garvafen.ViewModel {
             }
             set {
                 _focus_color = value;
-                // Raises "FocusColor" while the property is named focusColor, so bindings to
-                // focusColor receive no change notification from this setter.
-                OnPropertyChanged("FocusColor");
+                OnPropertyChanged("focusColor");
             }
         }
         

@@ -28,3 +28,20 @@ namespace garvafen.ViewModel {
         public void Execute(object parameter) { execute((T)parameter); }
     }
 }
+namespace garvafen.ViewModel {
+    public class RelayCommand : ICommand {
+        private readonly Action execute;
+        private readonly Func<bool> canExecute;
+        public RelayCommand(Action execute, Func<bool> canExecute = null) {
+            if ((object)execute == null) { throw new ArgumentNullException("execute"); }
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
+        public event EventHandler CanExecuteChanged {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+        public bool CanExecute(object parameter) { return (object)canExecute == null || canExecute(); }
+        public void Execute(object parameter) { execute(); }
+    }
+}

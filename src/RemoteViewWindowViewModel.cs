@@ -159,6 +159,7 @@ namespace garvafen.ViewModel
                 }
 
                 this.DeviceName = deviceName;
+                this.ClientID = clientID;
                 this.mybeamopclient = MyBeamOpClient.Instance;
                 // Unsubscribing before subscribing keeps a repeated Initialize call from attaching
                 // the handler twice.
