@@ -82,7 +82,7 @@ namespace garvafen.ViewModel
         private string _updateVCMsgTypeImgSource;
         private WarningMsgWinType _updateVCMsgType;
 
-        private string downloadVCUri = "https://download.product.example/APPandDriver/Windows+BYOM+Driver.exe";
+        private string downloadVCUri = Properties.Settings.Default.downloadVCUri;
         private byte[] _downloadVCData;
         private bool _downloadVCComplete;
         private string _EnableVirtualSpeakerString;

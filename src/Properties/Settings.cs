@@ -3,7 +3,8 @@ namespace garvafen.Properties
     using System.Configuration;
 
     /// <summary>
-    /// The user's settings, saved per user; OtaServer is the update server's address.
+    /// The user's settings, saved per user; OtaServer is the update server's address,
+    /// downloadVCUri the BYOM driver's.
     /// </summary>
     public sealed class Settings : ApplicationSettingsBase
     {
@@ -68,6 +69,14 @@ namespace garvafen.Properties
         {
             get { return (string)this["OtaServer"]; }
             set { this["OtaServer"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("https://download.product.example/APPandDriver/Windows+BYOM+Driver.exe")]
+        public string downloadVCUri
+        {
+            get { return (string)this["downloadVCUri"]; }
+            set { this["downloadVCUri"] = value; }
         }
     }
 }

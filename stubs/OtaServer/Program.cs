@@ -1,25 +1,32 @@
 // Stand-in for the maker's update server, which cannot be had here. It listens on 127.0.0.1 and
 // serves, for one package file and version given on the command line, the answer OTAManager reads
-// at /version (version, download address, signature) and the package itself at its file name. The
+// at /version (version, download address, signature) and the package itself at its file name; each
+// further file named after the version (the BYOM driver, say) is served at its own file name. The
 // signature is RSA SHA-256 with the private half of the key pair whose public half is in the BeamOp
 // stand-in, so MyBeamOpClient.ManagedVerifySignature passes for these bytes and fails for others.
-// Usage: dotnet run --project stubs/OtaServer -- PORT PACKAGE.msi.zip VERSION
+// Usage: dotnet run --project stubs/OtaServer -- PORT PACKAGE.msi.zip VERSION [FILE ...]
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 
-if (args.Length != 3 || !int.TryParse(args[0], out var port))
+if (args.Length < 3 || !int.TryParse(args[0], out var port))
 {
-    Console.Error.WriteLine("usage: OtaServer PORT PACKAGE.msi.zip VERSION");
+    Console.Error.WriteLine("usage: OtaServer PORT PACKAGE.msi.zip VERSION [FILE ...]");
     return 2;
 }
 
 var package = File.ReadAllBytes(args[1]);
 var fileName = Path.GetFileName(args[1]);
 var version = Version.Parse(args[2]).ToString();
+var files = new Dictionary<string, byte[]> { [fileName] = package };
+for (var i = 3; i < args.Length; i++)
+{
+    files[Path.GetFileName(args[i])] = File.ReadAllBytes(args[i]);
+}
 
 string signature;
 using (var rsa = RSA.Create())
@@ -51,10 +58,9 @@ while (true)
         context.Response.ContentType = "application/json";
         body = answer;
     }
-    else if (path == fileName)
+    else if (files.TryGetValue(path, out body))
     {
         context.Response.ContentType = "application/octet-stream";
-        body = package;
     }
 
     if (body == null)
