@@ -18,14 +18,13 @@ namespace garvafen.ViewModel {
             remove { CommandManager.RequerySuggested -= value; }
         }
         public bool CanExecute(object parameter) { 
-            // A null parameter is always allowed and skips the predicate, so Execute may then run
-            // with default(T).
+            // A null parameter stands for default(T), as in Execute.
             if (parameter == null) {
-                return true;
+                return (object)canExecute == null || canExecute(default(T));
             }
             return (object)canExecute == null || canExecute((T)parameter); 
         }
-        public void Execute(object parameter) { execute((T)parameter); }
+        public void Execute(object parameter) { execute(parameter == null ? default(T) : (T)parameter); }
     }
 }
 namespace garvafen.ViewModel {
