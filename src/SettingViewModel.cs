@@ -334,9 +334,9 @@ namespace garvafen.ViewModel
         }
         public void DownloadAndInstall_Execute()
         {
-            CheckVC();
             if (Tab_Conferencing_Download_Install == TryParseResource("SETTINGS_TAB_BYOM_DOWNLOAD"))
             {
+                CheckVC();
                 Tab_Conferencing_Title = TryParseResource("SETTINGS_TAB_BYOM_TITLE");
                 Tab_Conferencing_Download_Install = TryParseResource("SETTINGS_TAB_BYOM_DOWNLOADING");
 
@@ -1180,7 +1180,7 @@ namespace garvafen.ViewModel
             {
                 IsUpdateStatusVisible = false;
                 bool isUpdateOTA = OTAManager.IsOTAAvailable();
-                Task.Delay(500);
+                Task.Delay(500).Wait();
                 if (isUpdateOTA == true)
                 {
                     IsUpdateStatusVisible = true;
@@ -1278,6 +1278,8 @@ namespace garvafen.ViewModel
                     UpdateMsgType = WarningMsgWinType.Warning;
                     UpdateStatusString = TryParseResource("UPGRADE_CONNECT_FAILED");
                     CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
+                    ChkUpdateEnabled = true;
+                    IsOTAProgressBarVisible = false;
                 }));
             }
         }
@@ -1320,10 +1322,6 @@ namespace garvafen.ViewModel
 
 
             var isPass = controller.ManagedVerifySignature(buffer, tmp.Length, signature, Signature.Length);
-            if (AppTraceSources.IsOtaTestLocalFileExist())
-            {
-                isPass = true;
-            }
 
             Marshal.FreeHGlobal(buffer);
             Marshal.FreeHGlobal(signature);
@@ -1364,7 +1362,15 @@ namespace garvafen.ViewModel
                 }
                 catch (Exception ex)
                 {
+                    IsOTAProgressBarVisible = false;
+                    TriggerUpgradeState();
                 }
+            }
+            else if (isPass == false)
+            {
+                ChkUpdateEnabled = true;
+                IsOTAProgressBarVisible = false;
+                TriggerUpgradeState();
             }
         }
 
@@ -1393,6 +1399,7 @@ namespace garvafen.ViewModel
                 UpdateStatusString = msg;
                 CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                 ChkUpdateEnabled = true;
+                IsOTAProgressBarVisible = false;
 
             }
         }
@@ -1448,7 +1455,7 @@ namespace garvafen.ViewModel
                 DownloadCompleteVisible = Visibility.Collapsed;
 
                 bool isUpdateOTA = true;
-                Task.Delay(500);
+                Task.Delay(500).Wait();
                 string result = string.Empty;
                 try
                 {
@@ -1585,8 +1592,8 @@ namespace garvafen.ViewModel
                     return;
                 }
                 var tmp = _downloadVCData = e.Result;
-                CheckVCDownload(tmp);
                 _downloadVCComplete = true;
+                CheckVCDownload(tmp);
                 Console.WriteLine("VCDownloadDataCompleted");
 
             }
@@ -1647,7 +1654,7 @@ namespace garvafen.ViewModel
                 myWebClient.Dispose();
             }
 
-            if (ChkVCUpdateEnabled == false)
+            if (ChkVCUpdateEnabled == false && args.Cancel == false)
             {
                 var msg = TryParseResource("SETTINGS_TAB_CONFERENCING_DOWNLOAD_INTERRUPT");
                 var DialogResult = ShowWarningWithCancelWindow(WarningMsgWinType.Warning, msg);

@@ -1,24 +1,15 @@
 namespace garvafen.Model
 {
-    using System;
     using System.Diagnostics;
-    using System.IO;
 
     /// <summary>
-    /// The application's trace source, and the marker file that puts the update check in test mode.
+    /// The application's trace source.
     /// </summary>
     public class AppTraceSources
     {
-        private const string OtaTestLocalFile = "OtaTestLocalFile";
-
         public static AppTraceSources Instance { get; } = new AppTraceSources();
 
         public AppTraceSource AppSource { get; } = new AppTraceSource("DalviLio App");
-
-        public static bool IsOtaTestLocalFileExist()
-        {
-            return File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, OtaTestLocalFile));
-        }
     }
 
     public class AppTraceSource : TraceSource
