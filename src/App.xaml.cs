@@ -19,7 +19,7 @@ namespace garvafen
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            MVVMLight.Messaging.Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
 
             this.settingViewModel = new SettingViewModel();
             var settingWindow = new SettingWindow() { DataContext = this.settingViewModel };

@@ -35,7 +35,7 @@ namespace garvafen.ViewModel {
         public LoginCodeDialogViewModel() {
             // Registers this instance to receive every NotificationMessage; only
             // LoginCodeStatusUpdate is acted on.
-            MVVMLight.Messaging.Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
             var r = new Random();
             // Random.Next upper bound is exclusive, so this picks one of the FocusColor values 0,
             // 1 or 2.

@@ -9,7 +9,7 @@ namespace garvafen.ViewModel
     using System.Windows;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using MVVMLight.Messaging;
+    using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
     using System.Threading;
 
     /// <summary>

@@ -1695,7 +1695,7 @@ namespace garvafen.ViewModel
                 using (var handle = new GCHandleProvider(target))
                 {
                     var msgObject = new NotificationMessage() { MsgName = msgName, MsgType = msgType, MsgContent = handle.Pointer };
-                    MVVMLight.Messaging.Messenger.Default.Send(msgObject);
+                    GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(msgObject);
                 }
             }
             catch (Exception ex)

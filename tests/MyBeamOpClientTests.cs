@@ -35,7 +35,7 @@ namespace garvafen.Tests
         {
             string status = null;
             var recipient = new object();
-            MVVMLight.Messaging.Messenger.Default.Register<NotificationMessage>(recipient, msg =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<NotificationMessage>(recipient, msg =>
             {
                 if (msg.MsgName == "LoginCodeStatusUpdate")
                 {
@@ -43,7 +43,7 @@ namespace garvafen.Tests
                 }
             });
             MyBeamOpClient.Instance.OnLoginCodeStatus("Wrong login code");
-            MVVMLight.Messaging.Messenger.Default.Unregister(recipient);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(recipient);
             Assert.Equal("Wrong login code", status);
         }
     }
