@@ -5,7 +5,7 @@ namespace garvafen.ViewModel {
         private readonly Action<T> execute;
         private readonly Predicate<T> canExecute;
         public RelayCommand(Action<T> execute, Predicate<T> canExecute = null) {
-            if ((object)execute == null) { throw new ArgumentNullException("execute"); }
+            if (execute == null) { throw new ArgumentNullException("execute"); }
             this.execute = execute;
             this.canExecute = canExecute;
         }
@@ -20,9 +20,9 @@ namespace garvafen.ViewModel {
         public bool CanExecute(object parameter) { 
             // A null parameter stands for default(T), as in Execute.
             if (parameter == null) {
-                return (object)canExecute == null || canExecute(default(T));
+                return canExecute == null || canExecute(default(T));
             }
-            return (object)canExecute == null || canExecute((T)parameter); 
+            return canExecute == null || canExecute((T)parameter); 
         }
         public void Execute(object parameter) { execute(parameter == null ? default(T) : (T)parameter); }
     }
@@ -32,7 +32,7 @@ namespace garvafen.ViewModel {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
         public RelayCommand(Action execute, Func<bool> canExecute = null) {
-            if ((object)execute == null) { throw new ArgumentNullException("execute"); }
+            if (execute == null) { throw new ArgumentNullException("execute"); }
             this.execute = execute;
             this.canExecute = canExecute;
         }
@@ -40,7 +40,7 @@ namespace garvafen.ViewModel {
             add { CommandManager.RequerySuggested += value; }
             remove { CommandManager.RequerySuggested -= value; }
         }
-        public bool CanExecute(object parameter) { return (object)canExecute == null || canExecute(); }
+        public bool CanExecute(object parameter) { return canExecute == null || canExecute(); }
         public void Execute(object parameter) { execute(); }
     }
 }
