@@ -274,8 +274,7 @@ namespace garvafen.ViewModel
                                     IsUpdateStatusVisible = true;
                                     UpdateMsgTypeImgSource = msg_dlg_ok;
                                     UpdateMsgType = WarningMsgWinType.OK;
-                                    var msg = TryParseResource("SETTINGS_TAB_ABOUT_UP_TO_DATE");
-                                    UpdateStatusString = msg;
+                                    UpdateStatusString = TryParseResource("SETTINGS_TAB_ABOUT_UP_TO_DATE");
                                     CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                                 }
                                 break;
@@ -286,8 +285,7 @@ namespace garvafen.ViewModel
                                     IsUpdateStatusVisible = true;
                                     UpdateMsgTypeImgSource = msg_dlg_warn;
                                     UpdateMsgType = WarningMsgWinType.Warning;
-                                    var msg = TryParseResource("UPGRADE_CONNECT_FAILED");
-                                    UpdateStatusString = msg;
+                                    UpdateStatusString = TryParseResource("UPGRADE_CONNECT_FAILED");
                                     CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                                     IsOTAAvilible = false;
                                 }
@@ -474,8 +472,7 @@ namespace garvafen.ViewModel
             {
                 var dependencyParent = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is SettingWindow);
                 WarningMsgWithCancel warningWindow = new WarningMsgWithCancel(type, strMsg, dependencyParent);
-                var dialogResult = warningWindow.ShowDialog();
-                isOpen = dialogResult;
+                isOpen = warningWindow.ShowDialog();
             }));
             return isOpen;
         }
@@ -1065,8 +1062,7 @@ namespace garvafen.ViewModel
                             IsUpdateStatusVisible = true;
                             UpdateMsgTypeImgSource = msg_dlg_ok;
                             UpdateMsgType = WarningMsgWinType.OK;
-                            var msg = TryParseResource("SETTINGS_TAB_ABOUT_UP_TO_DATE");
-                            UpdateStatusString = msg;
+                            UpdateStatusString = TryParseResource("SETTINGS_TAB_ABOUT_UP_TO_DATE");
                             CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                         }
                         break;
@@ -1077,8 +1073,7 @@ namespace garvafen.ViewModel
                             IsUpdateStatusVisible = true;
                             UpdateMsgTypeImgSource = msg_dlg_warn;
                             UpdateMsgType = WarningMsgWinType.Warning;
-                            var msg = TryParseResource("UPGRADE_CONNECT_FAILED");
-                            UpdateStatusString = msg;
+                            UpdateStatusString = TryParseResource("UPGRADE_CONNECT_FAILED");
                             CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                             IsOTAAvilible = false;
                         }
@@ -1098,7 +1093,6 @@ namespace garvafen.ViewModel
             {
                 case "SettingDispName":
                     var ext = e as PropertyChangedExtendedEventArgs;
-                    var oldVal = ext.OldValue as string;
                     var newVal = ext.NewValue as string;
                     if (ext.NewValue != null)
                     {
@@ -1195,8 +1189,7 @@ namespace garvafen.ViewModel
                                 IsUpdateStatusVisible = true;
                                 UpdateMsgTypeImgSource = msg_dlg_ok;
                                 UpdateMsgType = WarningMsgWinType.OK;
-                                var msg = TryParseResource("SETTINGS_TAB_ABOUT_UP_TO_DATE");
-                                UpdateStatusString = msg;
+                                UpdateStatusString = TryParseResource("SETTINGS_TAB_ABOUT_UP_TO_DATE");
                                 CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                                 IsOTAAvilible = true;
                             }
@@ -1208,8 +1201,7 @@ namespace garvafen.ViewModel
                                 IsUpdateStatusVisible = true;
                                 UpdateMsgTypeImgSource = msg_dlg_warn;
                                 UpdateMsgType = WarningMsgWinType.Warning;
-                                var msg = TryParseResource("UPGRADE_CONNECT_FAILED");
-                                UpdateStatusString = msg;
+                                UpdateStatusString = TryParseResource("UPGRADE_CONNECT_FAILED");
                                 CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                                 IsOTAAvilible = false;
                             }
@@ -1303,15 +1295,14 @@ namespace garvafen.ViewModel
 
         private void OTADownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double tmpPercent = e.ProgressPercentage;
-            DownloadProgressValue = int.Parse(Math.Truncate(tmpPercent).ToString());
+            DownloadProgressValue = e.ProgressPercentage;
         }
 
         private void CheckOTADownload(byte[] data)
         {
-            var tmp = _downloadData = data;
-            IntPtr buffer = Marshal.AllocHGlobal(tmp.Length);
-            Marshal.Copy(tmp, 0, buffer, tmp.Length);
+            _downloadData = data;
+            IntPtr buffer = Marshal.AllocHGlobal(data.Length);
+            Marshal.Copy(data, 0, buffer, data.Length);
 
             var strSignature = OTAManager.OTASign;
             byte[] Signature = Convert.FromBase64String(strSignature);
@@ -1321,7 +1312,7 @@ namespace garvafen.ViewModel
             var controller = MyBeamOpClient.Instance;
 
 
-            var isPass = controller.ManagedVerifySignature(buffer, tmp.Length, signature, Signature.Length);
+            var isPass = controller.ManagedVerifySignature(buffer, data.Length, signature, Signature.Length);
 
             Marshal.FreeHGlobal(buffer);
             Marshal.FreeHGlobal(signature);
@@ -1337,7 +1328,7 @@ namespace garvafen.ViewModel
                     String downloadPath = KnownFolders.GetPath(KnownFolder.Downloads);
                     var otaPath = downloadPath + "\\" + OTAManager.OTADownloadFileName;
                     using (FileStream fs = new FileStream(otaPath, FileMode.Create))
-                        fs.Write(tmp, 0, tmp.Length);
+                        fs.Write(data, 0, data.Length);
 
                     var extractRoot = System.IO.Path.GetFullPath(string.IsNullOrEmpty(downloadPath) ? "." : downloadPath);
                     if (!extractRoot.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
@@ -1384,9 +1375,9 @@ namespace garvafen.ViewModel
                     myWebClient.Dispose();
                     return;
                 }
-                var tmp = _downloadData = e.Result;
+                _downloadData = e.Result;
                 _downloadOTAComplete = true;
-                CheckOTADownload(tmp);
+                CheckOTADownload(_downloadData);
             }
             catch (Exception ex)
             {
@@ -1395,8 +1386,7 @@ namespace garvafen.ViewModel
                 IsUpdateStatusVisible = true;
                 UpdateMsgTypeImgSource = msg_dlg_warn;
                 UpdateMsgType = WarningMsgWinType.Warning;
-                var msg = TryParseResource("UPGRADE_CONNECT_FAILED");
-                UpdateStatusString = msg;
+                UpdateStatusString = TryParseResource("UPGRADE_CONNECT_FAILED");
                 CheckUpdate = TryParseResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
                 ChkUpdateEnabled = true;
                 IsOTAProgressBarVisible = false;
@@ -1456,7 +1446,6 @@ namespace garvafen.ViewModel
 
                 bool isUpdateOTA = true;
                 Task.Delay(500).Wait();
-                string result = string.Empty;
                 try
                 {
                     isUpdateOTA = true;
@@ -1478,14 +1467,12 @@ namespace garvafen.ViewModel
                         }
                     }
                 }
-                catch (WebException ex)
+                catch (WebException)
                 {
-                    var err = ex.Message;
                     isUpdateOTA = false;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    var err = ex.Message;
                     isUpdateOTA = false;
                 }
 
@@ -1530,15 +1517,14 @@ namespace garvafen.ViewModel
 
         private void VCDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double tmpPercent = e.ProgressPercentage;
-            VCAppDriverDownloadProgressValue = int.Parse(Math.Truncate(tmpPercent).ToString());
+            VCAppDriverDownloadProgressValue = e.ProgressPercentage;
         }
 
         private void CheckVCDownload(byte[] data)
         {
-            var tmp = _downloadVCData = data;
-            IntPtr buffer = Marshal.AllocHGlobal(tmp.Length);
-            Marshal.Copy(tmp, 0, buffer, tmp.Length);
+            _downloadVCData = data;
+            IntPtr buffer = Marshal.AllocHGlobal(data.Length);
+            Marshal.Copy(data, 0, buffer, data.Length);
 
             Marshal.FreeHGlobal(buffer);
 
@@ -1557,7 +1543,7 @@ namespace garvafen.ViewModel
                 }
 
                 using (FileStream fs = new FileStream(downloadPath + vcfile, FileMode.Create))
-                    fs.Write(tmp, 0, tmp.Length);
+                    fs.Write(data, 0, data.Length);
 
                 Console.WriteLine("CheckVCDownload Complete");
 
@@ -1591,9 +1577,9 @@ namespace garvafen.ViewModel
                     myVCClient.Dispose();
                     return;
                 }
-                var tmp = _downloadVCData = e.Result;
+                _downloadVCData = e.Result;
                 _downloadVCComplete = true;
-                CheckVCDownload(tmp);
+                CheckVCDownload(_downloadVCData);
                 Console.WriteLine("VCDownloadDataCompleted");
 
             }
@@ -1615,8 +1601,7 @@ namespace garvafen.ViewModel
             if (ChkUpdateEnabled == false)
             {
                 var msg = TryParseResource("INTERRUPT_UPGRADE");
-                var DialogResult = ShowWarningWithCancelWindow(WarningMsgWinType.Warning, msg);
-                _dialogResult = DialogResult;
+                _dialogResult = ShowWarningWithCancelWindow(WarningMsgWinType.Warning, msg);
                 if (_dialogResult == false)
                 {
                     if (_downloadOTAComplete)
@@ -1657,8 +1642,7 @@ namespace garvafen.ViewModel
             if (ChkVCUpdateEnabled == false && args.Cancel == false)
             {
                 var msg = TryParseResource("SETTINGS_TAB_CONFERENCING_DOWNLOAD_INTERRUPT");
-                var DialogResult = ShowWarningWithCancelWindow(WarningMsgWinType.Warning, msg);
-                _dialogResult = DialogResult;
+                _dialogResult = ShowWarningWithCancelWindow(WarningMsgWinType.Warning, msg);
                 if (_dialogResult == false)
                 {
                     if (_downloadOTAComplete)
