@@ -92,9 +92,9 @@ namespace garvafen.ViewModel {
         /// level 4 with the calling method and the throwing method.
         /// </summary>
         private string TryParseResource(string resourceName) {
-            var have = string.Empty;
+            var result = string.Empty;
             try {
-                have = (string)Application
+                result = (string)Application
                           .Current
                           .FindResource(resourceName);
             } catch (Exception ex) {
@@ -111,7 +111,7 @@ namespace garvafen.ViewModel {
                             ex.Message,
                             ex.StackTrace));
             }
-            return have;
+            return result;
         }
     }
 }

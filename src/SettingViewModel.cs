@@ -467,14 +467,14 @@ namespace garvafen.ViewModel
 
         public bool? ShowWarningWithCancelWindow(WarningMsgWinType type, string strMsg)
         {
-            bool? isOpen = null;
+            bool? dialogResult = null;
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate
             {
                 var dependencyParent = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is SettingWindow);
                 WarningMsgWithCancel warningWindow = new WarningMsgWithCancel(type, strMsg, dependencyParent);
-                isOpen = warningWindow.ShowDialog();
+                dialogResult = warningWindow.ShowDialog();
             }));
-            return isOpen;
+            return dialogResult;
         }
 
         public ICommand ClosingCommand
@@ -1305,14 +1305,14 @@ namespace garvafen.ViewModel
             Marshal.Copy(data, 0, buffer, data.Length);
 
             var strSignature = OTAManager.OTASign;
-            byte[] Signature = Convert.FromBase64String(strSignature);
-            IntPtr signature = Marshal.AllocHGlobal(Signature.Length);
-            Marshal.Copy(Signature, 0, signature, Signature.Length);
+            byte[] signatureBytes = Convert.FromBase64String(strSignature);
+            IntPtr signature = Marshal.AllocHGlobal(signatureBytes.Length);
+            Marshal.Copy(signatureBytes, 0, signature, signatureBytes.Length);
 
             var controller = MyBeamOpClient.Instance;
 
 
-            var isPass = controller.ManagedVerifySignature(buffer, data.Length, signature, Signature.Length);
+            var isPass = controller.ManagedVerifySignature(buffer, data.Length, signature, signatureBytes.Length);
 
             Marshal.FreeHGlobal(buffer);
             Marshal.FreeHGlobal(signature);
@@ -1444,11 +1444,11 @@ namespace garvafen.ViewModel
                 DownloadProgressBarVisible = Visibility.Visible;
                 DownloadCompleteVisible = Visibility.Collapsed;
 
-                bool isUpdateOTA = true;
+                bool isVCAvailable = true;
                 Task.Delay(500).Wait();
                 try
                 {
-                    isUpdateOTA = true;
+                    isVCAvailable = true;
                     var url = downloadVCUri;
                     var request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";
@@ -1459,24 +1459,24 @@ namespace garvafen.ViewModel
                     {
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
-                            isUpdateOTA = true;
+                            isVCAvailable = true;
                         }
                         else
                         {
-                            isUpdateOTA = false;
+                            isVCAvailable = false;
                         }
                     }
                 }
                 catch (WebException)
                 {
-                    isUpdateOTA = false;
+                    isVCAvailable = false;
                 }
                 catch (Exception)
                 {
-                    isUpdateOTA = false;
+                    isVCAvailable = false;
                 }
 
-                if (isUpdateOTA == false)
+                if (isVCAvailable == false)
                 {
                     Tab_Conferencing_Title = TryParseResource("SETTINGS_TAB_BYOM_TITLE");
                     Tab_Conferencing_Download_Install = TryParseResource("SETTINGS_TAB_BYOM_DOWNLOAD");
