@@ -1045,7 +1045,7 @@ namespace garvafen.ViewModel
                 IsUpdateStatusVisible = true;
                 UpdateMsgTypeImgSource = msg_dlg_warn;
                 UpdateMsgType = WarningMsgWinType.Warning;
-                SelectedIndex = 2;
+                SelectedIndex = (int)SettingTabColor.Tab_About;
                 var msg = TryParseResource("SETTINGS_TAB_ABOUT_NEW_VERSION_AVAILABLE");
                 msg += OTAManager.OTAVer;
                 UpdateStatusString = msg;
@@ -1112,7 +1112,7 @@ namespace garvafen.ViewModel
                     _dialogResult = null;
                     switch (value)
                     {
-                        case 1:  //conferencing
+                        case (int)SettingTabColor.Tab_Conferencing:
                             {  
                             if (_downloadVCComplete == true && CheckDriverDonloaded())
                             {
