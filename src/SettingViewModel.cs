@@ -462,7 +462,7 @@ namespace garvafen.ViewModel
                 }
                 isOpen = false;
             }));
-            return isOpen == true ? true : false;
+            return isOpen == true;
         }
 
         public bool? ShowWarningWithCancelWindow(WarningMsgWinType type, string strMsg)
@@ -1104,7 +1104,7 @@ namespace garvafen.ViewModel
                         }
                         Properties.Settings.Default.displayedname = newVal;
                     }
-                    ClearTextVisible = string.IsNullOrEmpty(SettingDispName) ? false : true;
+                    ClearTextVisible = !string.IsNullOrEmpty(SettingDispName);
                     Properties.Settings.Default.Save();
                     break;
                 case "SelectedIndex":
